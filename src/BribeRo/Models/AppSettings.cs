@@ -1,0 +1,8 @@
+namespace BribeRo.Models
+{
+    public enum Theme
+    {
+        Light,
+        Dark
+    }
+}

@@ -1,0 +1,10 @@
+namespace BribeRo.Models
+{
+    public enum Period
+    {
+        Daily,
+        Weekly,
+        Monthly,
+        AllTime
+    }
+}

@@ -1,0 +1,9 @@
+namespace BribeRo.Models
+{
+    public enum KeyboardSoundType
+    {
+        Mechanical,
+        Silent,
+        Typewriter
+    }
+}

@@ -18,4 +18,14 @@ namespace BribeRo.Models
         SpeedDemon,
         Consistency
     }
+
+    public class Badge
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string Icon { get; set; }
+        public BadgeLevel Level { get; set; }
+        public BadgeCriteria Criteria { get; set; }
+    }
 }

@@ -30,12 +30,12 @@ namespace BribeRo.Services
             _completeSound = BuildPool(BuildChime());
         }
 
-        public void PlayKeystroke(AppSettings settings, bool correct)
+        public void PlayKeystroke(AppSettings settings, bool isCorrect)
         {
             if (settings == null || !settings.SoundEnabled) return;
             if (settings.KeyboardSounds == KeyboardSoundType.Silent) return;
 
-            if (!correct)
+            if (!isCorrect)
             {
                 PlayFromPool(_errorSound, ref _errorIndex);
                 return;

@@ -99,7 +99,7 @@ namespace BribeRo
                     if (result == MessageBoxResult.Yes)
                     {
                         Close();
-                        var dashboard = new LessonDashboardWindow(_currentUser) { Owner = this };
+                        var dashboard = new LessonDashboardWindow(_currentUser);
                         dashboard.ShowDialog();
                     }
                     return;

@@ -105,7 +105,7 @@ namespace BribeRo
                 UpdateButton.Content = "⏳ Checking...";
 
                 string currentVersion = "1.1.0";
-                string updateUrl = "https://updates.example/download/version.txt";
+                string updateUrl = $"{_dataService.GetSettings().UpdateBaseUrl}/version.txt";
 
                 using (var client = new System.Net.Http.HttpClient())
                 {
@@ -129,7 +129,7 @@ namespace BribeRo
 
                             if (result == MessageBoxResult.Yes)
                             {
-                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://updates.example/download/BribeRo.exe") { UseShellExecute = true });
+                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo($"{_dataService.GetSettings().UpdateBaseUrl}/BribeRo.exe") { UseShellExecute = true });
                             }
                         }
                         else

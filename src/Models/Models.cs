@@ -11,6 +11,8 @@ namespace BribeRo.Models
         public int FontSize { get; set; } = 16;
         public bool ShowKeyboard { get; set; } = true;
         public int AutosaveInterval { get; set; } = 5;
+        public string ServerBaseUrl { get; set; } = "http://203.0.113.10:5000";
+        public string UpdateBaseUrl { get; set; } = "https://updates.example/download";
     }
 
     public class KeyError

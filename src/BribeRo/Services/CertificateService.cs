@@ -11,7 +11,7 @@ namespace BribeRo.Services
     public class CertificateService
     {
         private readonly HttpClient _httpClient;
-        private readonly string _baseUrl = "http://203.0.113.10:5000";
+        private readonly string _baseUrl;
         private readonly DataService _dataService;
 
         public CertificateService()
@@ -19,6 +19,7 @@ namespace BribeRo.Services
             _httpClient = new HttpClient();
             _httpClient.Timeout = TimeSpan.FromSeconds(30);
             _dataService = new DataService();
+            _baseUrl = _dataService.GetSettings().ServerBaseUrl;
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace BribeRo.Services
 {
     public class PdfGenerator
     {
-        private readonly string _serverBaseUrl = "http://203.0.113.10:5000";
+        private readonly string _serverBaseUrl = new DataService().GetSettings().ServerBaseUrl;
         private static readonly System.Net.Http.HttpClient _httpClient = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(5) };
         private const string CompanyRegistrationNumber = "RC0000000";
 

@@ -263,7 +263,8 @@ namespace BribeRo
                         var lessonWindow = new LessonWindow(_currentUser, selectedDrill);
                         lessonWindow.ShowDialog();
 
-                        _currentUser = _dataService.GetUser(_currentUser.Id);
+                        _dataService = new DataService();
+                        _currentUser = _dataService.GetUser(_currentUser.Id) ?? _currentUser;
                         LoadUserData();
                     }
                     catch (Exception ex)
@@ -299,7 +300,7 @@ namespace BribeRo
             try
             {
                 _dataService = new DataService();
-                _currentUser = _dataService.GetUser(_currentUser.Id);
+                _currentUser = _dataService.GetUser(_currentUser.Id) ?? _currentUser;
                 _availableDrills = GetAvailableDrills();
 
                 if (_availableDrills == null || _availableDrills.Count == 0)
@@ -334,7 +335,7 @@ namespace BribeRo
                 lessonWindow.ShowDialog();
 
                 _dataService = new DataService();
-                _currentUser = _dataService.GetUser(_currentUser.Id);
+                _currentUser = _dataService.GetUser(_currentUser.Id) ?? _currentUser;
                 LoadUserData();
 
                 if (lessonWindow.ShouldAutoAdvance)

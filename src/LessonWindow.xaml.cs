@@ -35,6 +35,7 @@ namespace BribeRo
         private bool _isLessonComplete = false;
         private bool _isWaitingForContinue = false;
         private bool _shouldAutoAdvance = false;
+        private bool _levelUnlocked = false;
         public  bool ShouldAutoAdvance => _shouldAutoAdvance;
 
         private bool _displayDirty = false;
@@ -532,6 +533,7 @@ namespace BribeRo
             if (key == Key.OemPipe) return '\\';
             if (key == Key.OemOpenBrackets) return '[';
             if (key == Key.OemCloseBrackets) return ']';
+            if (key >= Key.D0 && key <= Key.D9) return (char)('0' + (key - Key.D0));
 
             string keyStr = key.ToString();
             if (keyStr.Length == 1)
@@ -612,6 +614,7 @@ namespace BribeRo
                     {
                         _currentUser.CurrentLevel++;
                         _currentUser.XP += 50; // Level completion bonus
+                        _levelUnlocked = true;
                     }
                 }
             }
@@ -699,8 +702,8 @@ namespace BribeRo
                 message = $"🎉 Great job! +{xpEarned} XP earned.";
                 if (levelCompleted)
                 {
-                    message += $"\n🏆 You completed Level {_currentUser.CurrentLevel - 1}!";
-                    if (_currentUser.CurrentLevel <= 13)
+                    message += $"\n🏆 You completed Level {(_levelUnlocked ? _currentUser.CurrentLevel - 1 : _currentUser.CurrentLevel)}!";
+                    if (_levelUnlocked)
                         message += $" 🔓 Level {_currentUser.CurrentLevel} unlocked! +50 XP bonus!";
                 }
                 if (_dataService.GetNextDrill(_currentUser) != null)

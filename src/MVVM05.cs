@@ -137,6 +137,7 @@ namespace BribeRo
 
                 if (mainMenu.LoggedOut)
                 {
+                    _dataService = new DataService();
                     RefreshLastUserDisplay();
                     this.Show();
                     return;

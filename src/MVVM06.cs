@@ -42,7 +42,8 @@ namespace BribeRo
                 dashboard.ShowDialog();
 
                 // Refresh user data after returning
-                _currentUser = _dataService.GetUser(_currentUser.Id);
+                _dataService = new DataService();
+                _currentUser = _dataService.GetUser(_currentUser.Id) ?? _currentUser;
                 LevelText.Text = $"Level {_currentUser.CurrentLevel} | XP: {_currentUser.XP}";
             }
             catch (Exception ex)
@@ -74,6 +75,10 @@ namespace BribeRo
                 var certWindow = new CertificateWindow(_currentUser);
                 certWindow.Owner = this;
                 certWindow.ShowDialog();
+
+                _dataService = new DataService();
+                _currentUser = _dataService.GetUser(_currentUser.Id) ?? _currentUser;
+                LevelText.Text = $"Level {_currentUser.CurrentLevel} | XP: {_currentUser.XP}";
             }
             catch (Exception ex)
             {
@@ -175,7 +180,7 @@ namespace BribeRo
                 gamesWindow.Owner = this;
                 gamesWindow.ShowDialog();
 
-                _currentUser = _dataService.GetUser(_currentUser.Id);
+                _currentUser = _dataService.GetUser(_currentUser.Id) ?? _currentUser;
                 LevelText.Text = $"Level {_currentUser.CurrentLevel} | XP: {_currentUser.XP}";
             }
             catch (Exception ex)

@@ -14,7 +14,7 @@ namespace BribeRo
         public SettingsWindow(DataService dataService)
         {
             InitializeComponent();
-            _dataService = new BribeRo.Services.DataService();
+            _dataService = dataService;
             _settings = _dataService.GetSettings();
             LoadIntoUi();
         }

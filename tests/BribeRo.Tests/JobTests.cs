@@ -29,6 +29,38 @@ namespace BribeRo.Tests
         }
 
         [Fact]
+        public void Guest_PlaysWithoutBeingSaved()
+        {
+            var data = new DataService();
+            var guest = new User { Name = "Guest" };
+            guest.XP += 10;
+            data.UpdateUser(guest);
+            data.SetGameLevel(guest, GameType.WordRace, 3);
+
+            Assert.Equal(3, data.GetGameLevel(guest, GameType.WordRace));
+            Assert.Empty(new DataService().GetAllUsers());
+        }
+
+        [Fact]
+        public void TypingLesson_APassedDrillIsSavedForTheDashboard()
+        {
+            var lesson = new DataService();
+            var user = AddUser(lesson, "Ada");
+            var drill = lesson.GetNextDrill(user);
+            lesson.AddAttempt(new Attempt { UserId = user.Id, DrillId = drill.Id, Wpm = 20, Accuracy = 95, Passed = true });
+            lesson.AddAttempt(new Attempt { UserId = new User().Id, DrillId = drill.Id });
+            user.CompletedDrillIds.Add(drill.Id);
+            user.XP += 10;
+            lesson.UpdateUser(user);
+
+            var dashboard = new DataService();
+            var reloaded = dashboard.GetUser(user.Id);
+            Assert.Equal(10, reloaded.XP);
+            Assert.Single(dashboard.GetUserAttempts(user.Id));
+            Assert.NotEqual(drill.Id, dashboard.GetNextDrill(reloaded).Id);
+        }
+
+        [Fact]
         public void LessonCourse_FinishingLevelOneLeadsToLevelTwo()
         {
             var data = new DataService();

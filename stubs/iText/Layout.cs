@@ -176,17 +176,19 @@ namespace iText.Layout
             var lines = WrapLines(paragraph, font, width);
             float lineHeight = paragraph.FontSize * LineSpacing;
 
+            float left;
             float top;
             if (paragraph.HasFixedPosition)
             {
+                left = paragraph.FixedLeft;
                 top = paragraph.FixedBottom + lines.Count * lineHeight;
             }
             else
             {
+                left = _left;
                 top = _cursor - paragraph.MarginTop;
                 _cursor = top - lines.Count * lineHeight - paragraph.MarginBottom;
             }
-            float left = paragraph.HasFixedPosition ? paragraph.FixedLeft : _left;
 
             var builder = _page.Builder;
             builder.SetTextAndFillColor(paragraph.FontColor.Red, paragraph.FontColor.Green, paragraph.FontColor.Blue);

@@ -86,6 +86,7 @@ namespace BribeRo
                 }
             };
             displayRefreshTimer.Start();
+            Closed += (s, e) => { displayRefreshTimer.Stop(); _autosaveTimer.Stop(); };
         }
 
         private void ApplySettings()
@@ -522,18 +523,19 @@ namespace BribeRo
 
         private char GetCharFromKey(Key key)
         {
+            bool shift = Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift);
             if (key == Key.Space) return ' ';
-            if (key == Key.OemSemicolon) return ';';
-            if (key == Key.OemComma) return ',';
-            if (key == Key.OemPeriod) return '.';
-            if (key == Key.OemQuestion) return '/';
-            if (key == Key.OemQuotes) return '\'';
-            if (key == Key.OemMinus) return '-';
-            if (key == Key.OemPlus) return '=';
-            if (key == Key.OemPipe) return '\\';
-            if (key == Key.OemOpenBrackets) return '[';
-            if (key == Key.OemCloseBrackets) return ']';
-            if (key >= Key.D0 && key <= Key.D9) return (char)('0' + (key - Key.D0));
+            if (key == Key.OemSemicolon) return shift ? ':' : ';';
+            if (key == Key.OemComma) return shift ? '<' : ',';
+            if (key == Key.OemPeriod) return shift ? '>' : '.';
+            if (key == Key.OemQuestion) return shift ? '?' : '/';
+            if (key == Key.OemQuotes) return shift ? '"' : '\'';
+            if (key == Key.OemMinus) return shift ? '_' : '-';
+            if (key == Key.OemPlus) return shift ? '+' : '=';
+            if (key == Key.OemPipe) return shift ? '|' : '\\';
+            if (key == Key.OemOpenBrackets) return shift ? '{' : '[';
+            if (key == Key.OemCloseBrackets) return shift ? '}' : ']';
+            if (key >= Key.D0 && key <= Key.D9) return shift ? ")!@#$%^&*("[key - Key.D0] : (char)('0' + (key - Key.D0));
 
             string keyStr = key.ToString();
             if (keyStr.Length == 1)

@@ -41,6 +41,7 @@ namespace BribeRo
 
             _bossAttackTimer.Tick += BossAttackTimer_Tick;
             SizeChanged += (s, e) => UpdateHpBars();
+            Closed += (s, e) => { _isRunning = false; _bossAttackTimer.Stop(); };
             ShowLevelSelectScreen();
         }
 

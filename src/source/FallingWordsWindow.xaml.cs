@@ -59,6 +59,7 @@ namespace BribeRo
             _sessionTimer.Tick += SessionTimer_Tick;
 
             GameCanvas.SizeChanged += GameCanvas_SizeChanged;
+            Closed += (s, e) => { _isRunning = false; _gameTimer.Stop(); _spawnTimer.Stop(); _sessionTimer.Stop(); };
 
             ShowLevelSelectScreen();
         }

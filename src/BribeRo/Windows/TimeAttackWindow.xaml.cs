@@ -39,6 +39,7 @@ namespace BribeRo
             _settings = _dataService.GetSettings() ?? new AppSettings();
             _countdownTimer.Interval = TimeSpan.FromSeconds(1);
             _countdownTimer.Tick += CountdownTimer_Tick;
+            Closed += (s, e) => { _isRunning = false; _countdownTimer.Stop(); };
             ShowLevelSelectScreen();
         }
 

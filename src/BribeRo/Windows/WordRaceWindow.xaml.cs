@@ -48,6 +48,7 @@ namespace BribeRo
             _botTimer.Tick += BotTimer_Tick;
             _clockTimer.Interval = TimeSpan.FromSeconds(1);
             _clockTimer.Tick += ClockTimer_Tick;
+            Closed += (s, e) => { _isRunning = false; _botTimer.Stop(); _clockTimer.Stop(); };
             ShowLevelSelectScreen();
         }
 

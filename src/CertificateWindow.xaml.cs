@@ -63,7 +63,7 @@ namespace BribeRo
                     StatusMessageText.Text = "⚠️ Server is offline. Certificate cannot be generated.";
                     GenerateButton.IsEnabled = false;
                 }
-                else
+                else if (_generatedCertificate == null)
                 {
                     StatusMessageText.Text = "✅ Server online. Ready to generate certificate.";
                     GenerateButton.IsEnabled = true;
@@ -214,8 +214,11 @@ namespace BribeRo
             }
             finally
             {
-                GenerateButton.IsEnabled = true;
-                GenerateButton.Content = "🎓 Generate Certificate";
+                if (_generatedCertificate == null)
+                {
+                    GenerateButton.IsEnabled = true;
+                    GenerateButton.Content = "🎓 Generate Certificate";
+                }
             }
         }
 

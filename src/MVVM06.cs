@@ -122,7 +122,7 @@ namespace BribeRo
                         string latestVersion = await response.Content.ReadAsStringAsync();
                         latestVersion = latestVersion.Trim();
 
-                        if (latestVersion != currentVersion)
+                        if (Version.TryParse(latestVersion, out Version latest) && latest > new Version(currentVersion))
                         {
                             var result = System.Windows.MessageBox.Show(
                                 $"A new version ({latestVersion}) is available!\n\n" +

@@ -43,7 +43,14 @@ namespace BribeRo.Services
                 else
                 {
                     var errorContent = await response.Content.ReadAsStringAsync();
-                    var error = JsonConvert.DeserializeObject<CertificateResponse>(errorContent);
+                    CertificateResponse error = null;
+                    try
+                    {
+                        error = JsonConvert.DeserializeObject<CertificateResponse>(errorContent);
+                    }
+                    catch (JsonException)
+                    {
+                    }
                     return new CertificateResponse
                     {
                         Success = false,

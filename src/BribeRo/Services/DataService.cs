@@ -193,7 +193,7 @@ namespace BribeRo.Services
                 new Badge
                 {
                     Id = "badge_7_day_streak",
-                    Name = "Dedicated Learner",
+                    Name = "Hot Streak",
                     Description = "Practice for 7 days in a row",
                     Icon = "🔥",
                     Level = BadgeLevel.Silver,

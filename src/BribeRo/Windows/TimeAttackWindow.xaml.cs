@@ -91,7 +91,7 @@ namespace BribeRo
             _totalTypedChars = 0;
             WordsText.Text = "0";
             TimerText.Text = _secondsLeft.ToString();
-            TimerText.Foreground = Brushes.OrangeRed;
+            TimerText.Foreground = Brushes.White;
             FeedbackText.Text = "";
             OverlayBorder.Visibility = Visibility.Collapsed;
             InputBox.IsEnabled = true;

@@ -217,6 +217,7 @@ namespace BribeRo
             _botTimer.Stop();
             _clockTimer.Stop();
             InputBox.IsEnabled = false;
+            _elapsed = DateTime.Now - _startTime;
             double minutes = Math.Max(0.01, _elapsed.TotalMinutes);   // avoid divide-by-zero on instant finishes
             double wordsPerMinute = (_playerCharsDone / 5.0) / minutes;
             int totalAttempted = _wordsTyped + _mistakes;

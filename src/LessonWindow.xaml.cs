@@ -543,7 +543,7 @@ namespace BribeRo
                 char c = keyStr[0];
                 if (c >= 'A' && c <= 'Z')
                 {
-                    if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
+                    if (shift)
                         return c;
                     return char.ToLower(c);
                 }

@@ -1,4 +1,4 @@
-// Stand-in for iText 7 (no registry here serves it), written from what src/BribeRo/Services/PdfGenerator.cs calls.
+// Stand-in for iText 7 (no registry here serves it), written from what src/Services/PdfGenerator.cs calls.
 // The PDF itself is written by PdfPig (UglyToad.PdfPig.Writer.PdfDocumentBuilder).
 using System;
 using System.Collections.Generic;

@@ -48,14 +48,14 @@ namespace BribeRo
         private void ShowLevelSelectScreen()
         {
             OverlayTitle.Text = "⚔️ Boss Battle";
-            int maxUnlocked = Math.Min(10, _dataService.GetGameLevel(_currentUser, GameType.BossBattle));
+            int maxUnlocked = Math.Min(GameDifficulty.MaxLevel, _dataService.GetGameLevel(_currentUser, GameType.BossBattle));
             OverlayMessage.Text = "Type each word correctly and fast to damage the boss. Miss a word and the boss hits back!\n" +
                                   $"Pick a level - Level {maxUnlocked} boss has {GameDifficulty.BossMaxHp(maxUnlocked)} HP.";
 
             OverlayButtonsPanel.Children.Clear();
             for (int lvl = 1; lvl <= maxUnlocked; lvl++)
                 OverlayButtonsPanel.Children.Add(CreateLevelButton(lvl, locked: false));
-            if (maxUnlocked < 10)
+            if (maxUnlocked < GameDifficulty.MaxLevel)
                 OverlayButtonsPanel.Children.Add(CreateLevelButton(maxUnlocked + 1, locked: true));
 
             OverlayBorder.Visibility = Visibility.Visible;
@@ -237,7 +237,7 @@ namespace BribeRo
 
             bool unlockedNextLevel = false;
             int maxUnlocked = _dataService.GetGameLevel(_currentUser, GameType.BossBattle);
-            if (playerWon && _selectedLevel == maxUnlocked && maxUnlocked < 10)
+            if (playerWon && _selectedLevel == maxUnlocked && maxUnlocked < GameDifficulty.MaxLevel)
             {
                 _dataService.SetGameLevel(_currentUser, GameType.BossBattle, maxUnlocked + 1);
                 unlockedNextLevel = true;

@@ -41,7 +41,7 @@ namespace BribeRo
 
         private const double GroundOffset = 40;
         private const int MaxLives = 3;
-        private const int MaxLevel = 10;
+        private const int MaxLevel = GameDifficulty.MaxLevel;
 
         public FallingWordsWindow(User user, DataService dataService)
         {

@@ -46,7 +46,7 @@ namespace BribeRo
         private void ShowLevelSelectScreen()
         {
             OverlayTitle.Text = "⏱️ Time Attack";
-            int unlocked = Math.Min(10, _dataService.GetGameLevel(_currentUser, GameType.TimeAttack));
+            int unlocked = Math.Min(GameDifficulty.MaxLevel, _dataService.GetGameLevel(_currentUser, GameType.TimeAttack));
             int passGoal = GameDifficulty.TimeAttackPassThreshold(unlocked);
             OverlayMessage.Text = $"Type as many words as you can in 60 seconds. Press Space or Enter after each word.\nPick a level to begin (Level {unlocked} needs {passGoal} correct words to pass).";
             OverlayButtonsPanel.Children.Clear();
@@ -54,7 +54,7 @@ namespace BribeRo
             {
                 OverlayButtonsPanel.Children.Add(CreateLevelButton(i, locked: false));
             }
-            if (unlocked < 10)
+            if (unlocked < GameDifficulty.MaxLevel)
             {
                 OverlayButtonsPanel.Children.Add(CreateLevelButton(unlocked + 1, locked: true));
             }
@@ -193,7 +193,7 @@ namespace BribeRo
 
             bool unlockedNewLevel = false;
             int currentUnlocked = _dataService.GetGameLevel(_currentUser, GameType.TimeAttack);
-            if (won && _selectedLevel == currentUnlocked && currentUnlocked < 10)
+            if (won && _selectedLevel == currentUnlocked && currentUnlocked < GameDifficulty.MaxLevel)
             {
                 _dataService.SetGameLevel(_currentUser, GameType.TimeAttack, currentUnlocked + 1);
                 unlockedNewLevel = true;

@@ -55,14 +55,14 @@ namespace BribeRo
         private void ShowLevelSelectScreen()
         {
             OverlayTitle.Text = "🏁 Word Race";
-            int unlocked = Math.Min(10, _dataService.GetGameLevel(_currentUser, GameType.WordRace));
+            int unlocked = Math.Min(GameDifficulty.MaxLevel, _dataService.GetGameLevel(_currentUser, GameType.WordRace));
             OverlayMessage.Text = "Type each word correctly to move forward and beat the rival to the finish line!\nPick a level - the rival gets faster each level (Level " + unlocked + " pace: " + GameDifficulty.WordRaceBotWpm(unlocked).ToString("F0") + " WPM).";
             OverlayButtonsPanel.Children.Clear();
             for (int i = 1; i <= unlocked; i++)
             {
                 OverlayButtonsPanel.Children.Add(CreateLevelButton(i, locked: false));
             }
-            if (unlocked < 10)
+            if (unlocked < GameDifficulty.MaxLevel)
             {
                 OverlayButtonsPanel.Children.Add(CreateLevelButton(unlocked + 1, locked: true));
             }
@@ -240,7 +240,7 @@ namespace BribeRo
             // Beating the rival unlocks the next level (only if you just played your top unlocked one).
             bool unlockedNewLevel = false;
             int currentUnlocked = _dataService.GetGameLevel(_currentUser, GameType.WordRace);
-            if (playerWon && _selectedLevel == currentUnlocked && currentUnlocked < 10)
+            if (playerWon && _selectedLevel == currentUnlocked && currentUnlocked < GameDifficulty.MaxLevel)
             {
                 _dataService.SetGameLevel(_currentUser, GameType.WordRace, currentUnlocked + 1);
                 unlockedNewLevel = true;

@@ -77,8 +77,7 @@ namespace BribeRo
                 Cursor = System.Windows.Input.Cursors.Hand
             };
 
-            int capturedLevel = level;
-            btn.Click += (s, e) => StartLevel(capturedLevel);
+            btn.Click += (s, e) => StartLevel(level);
             return btn;
         }
 
@@ -214,8 +213,8 @@ namespace BribeRo
             InputBox.IsEnabled = false;
 
             double totalMinutes = Math.Max(0.01, (DateTime.Now - _startTime).TotalMinutes);
-            int totalChars = _wordsHit + _wordsMissed;
-            double accuracy = totalChars > 0 ? (_wordsHit / (double)totalChars) * 100 : 0;
+            int totalAttempted = _wordsHit + _wordsMissed;
+            double accuracy = totalAttempted > 0 ? (_wordsHit / (double)totalAttempted) * 100 : 0;
             double wpm = _wordsHit / totalMinutes;
 
             int finalScore = _totalDamageDealt + (playerWon ? 40 : 0);

@@ -247,8 +247,7 @@ namespace BribeRo
             {
                 if (listBox.SelectedIndex >= 0)
                 {
-                    int selectedIndex = listBox.SelectedIndex;
-                    var selectedDrill = drills[selectedIndex];
+                    var selectedDrill = drills[listBox.SelectedIndex];
 
                     if (_currentUser.CompletedDrillIds.Contains(selectedDrill.Id))
                     {

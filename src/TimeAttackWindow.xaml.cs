@@ -173,8 +173,8 @@ namespace BribeRo
             int totalAttempted = _correctWords + _wrongWords;
             double accuracy = totalAttempted > 0 ? (_correctWords / (double)totalAttempted) * 100.0 : 0;
             double wordsPerMinute = (_correctChars / 5.0) / (GameDurationSeconds / 60.0);   // standard WPM formula over the 60-second window
-            int xpEarned = _correctWords * 10;
-            int participationXp = 5 + Math.Min(20, xpEarned / 20);
+            int score = _correctWords * 10;
+            int participationXp = 5 + Math.Min(20, score / 20);
             _currentUser.XP += participationXp;
             _dataService.UpdateUser(_currentUser);
 
@@ -184,7 +184,7 @@ namespace BribeRo
             {
                 UserId = _currentUser.Id,
                 GameType = GameType.TimeAttack,
-                Score = xpEarned,
+                Score = score,
                 Wpm = wordsPerMinute,
                 Accuracy = accuracy,
                 Won = won

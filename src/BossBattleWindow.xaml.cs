@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Threading;
 using BribeRo.Models;
 using BribeRo.Services;
-using WpfApp = System.Windows.Application;
 using WpfColor = System.Windows.Media.Color;
 using WpfKeyEventArgs = System.Windows.Input.KeyEventArgs;
 

@@ -1,5 +1,3 @@
-using System;
-
 namespace BribeRo
 {
     using System;
